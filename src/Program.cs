@@ -29,7 +29,7 @@ namespace LocalOutlookSync
 
             int AUTO_SYNC_COUNT = 1;
 
-            var api = new EventApiClient(apiurl);
+            var api = new global::EventApiClient(apiurl);
 
             // Überprüfe, ob eine gültige .pmsnc-Datei als Argument übergeben wurde
             string fileArg = null;
@@ -100,7 +100,7 @@ namespace LocalOutlookSync
 
                 // Automatisches Öffnen der Login-URL im Standardbrowser
                 String url = apiurl + "?download=true&email=" + Uri.EscapeDataString(pm_username ?? "") + "&passwordhash=" + Hash.Ripemd160Hash(pm_password, pw_salt);
-                EventApiClient.OpenUrl(url);
+                global::EventApiClient.OpenUrl(url);
                 Console.WriteLine("Drücke eine Taste zum Fortfahren...");
                 Console.ReadKey();
 
@@ -117,10 +117,10 @@ namespace LocalOutlookSync
             }
 
             
-            var outlook = new OutlookService();
+            var outlook = new global::OutlookService();
 
             // Outlook Instanz (dieselbe Instanz wird von OutlookService verwendet). 
-            Outlook.Application app = (Outlook.Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("0006F03A-0000-0000-C000-000000000046")));
+            Outlook.Application app = new Outlook.Application();
 
             // Optional: aktuell ausgewählten Ziel-Kalender-Ordner merken
             Outlook.MAPIFolder selectedFolder = null;
@@ -290,7 +290,7 @@ namespace LocalOutlookSync
                     case "3":
                         Console.Write("EntryID: ");
                         var updId = Console.ReadLine();
-                        if (!string.IsNullOrWhiteSpace(updId) && outlook.UpdateAppointment(updId, subject: "Geänderter Termin"))
+                        if (!string.IsNullOrWhiteSpace(updId) && outlook.UpdateAppointment(updId, newSubject: "Geänderter Termin"))
                         {
                             Console.WriteLine("Termin geändert.");
                         }
