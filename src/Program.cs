@@ -6,6 +6,7 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
+using System.Configuration;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Globalization;
@@ -20,7 +21,7 @@ namespace LocalOutlookSync
         static async Task Main(string[] args)
         {
             string pw_salt = "YOUR_PASSWORD_SALT";
-            string apiurl = "https://servicebericht.example/webcal/locoutsy.php";
+            string apiurl = ConfigurationManager.AppSettings["apiurl"];
 
             string pm_username = "";
             string pm_password = "";

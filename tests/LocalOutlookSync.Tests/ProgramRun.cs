@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 
 namespace LocalOutlookSync.Tests
@@ -10,7 +13,7 @@ namespace LocalOutlookSync.Tests
     // Startet das gebaute Programm mit Mono in einem eigenen Ordner und liest Kalender und Mappings aus.
     internal static class ProgramRun
     {
-        public static string NewFolder()
+        public static string NewFolder(string apiUrl = null)
         {
             var dir = Path.Combine(Path.GetTempPath(), "los-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -20,6 +23,9 @@ namespace LocalOutlookSync.Tests
                 if (name.EndsWith(".dll") || name.StartsWith("LocalOutlookSync.exe"))
                     File.Copy(f, Path.Combine(dir, name));
             }
+            var config = Path.Combine(dir, "LocalOutlookSync.exe.config");
+            if (apiUrl != null)
+                File.WriteAllText(config, File.ReadAllText(config).Replace("https://servicebericht.example/webcal/locoutsy.php", apiUrl));
             return dir;
         }
 
@@ -73,5 +79,56 @@ namespace LocalOutlookSync.Tests
 
         public static XElement Appointment(string dir, string entryId) =>
             Calendar(dir).SingleOrDefault(a => (string)a.Element("EntryID") == entryId);
+    }
+
+    // Das Programm ohne Sync-Datei in einem Terminal (script), da die Passworteingabe Console.ReadKey braucht.
+    internal sealed class Terminal : IDisposable
+    {
+        readonly Process p;
+        readonly StringBuilder output = new StringBuilder();
+
+        public Terminal(string dir)
+        {
+            var psi = new ProcessStartInfo("script", "-qec \"mono LocalOutlookSync.exe\" /dev/null")
+            {
+                WorkingDirectory = dir,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            };
+            psi.EnvironmentVariables["TERM"] = "xterm";
+            p = Process.Start(psi);
+            Task.Run(() =>
+            {
+                int c;
+                while ((c = p.StandardOutput.Read()) >= 0)
+                    lock (output) output.Append((char)c);
+            });
+        }
+
+        public string Output { get { lock (output) return output.ToString(); } }
+
+        public void Type(string text)
+        {
+            p.StandardInput.Write(text);
+            p.StandardInput.Flush();
+        }
+
+        // Wartet, bis der Text count-mal ausgegeben wurde
+        public void WaitFor(string text, int count = 1)
+        {
+            var until = DateTime.Now.AddSeconds(60);
+            string o;
+            while (((o = Output).Length - o.Replace(text, "").Length) / text.Length < count)
+            {
+                if (DateTime.Now > until || p.HasExited) throw new TimeoutException("Nicht ausgegeben: " + text + "\n" + o);
+                Thread.Sleep(50);
+            }
+        }
+
+        public void Dispose()
+        {
+            if (!p.WaitForExit(10000)) p.Kill();
+        }
     }
 }
