@@ -110,8 +110,8 @@ namespace LocalOutlookSync
 
 
         /// <summary>
-        /// Returns every row in file order. It yields an empty list when the file is missing, and a
-        /// partial list if reading throws partway through. The first line is skipped only when it
+        /// Returns every row in file order. It yields an empty list when the file is missing, and
+        /// throws when the file cannot be read. The first line is skipped only when it
         /// equals Header after trimming, ignoring case. Otherwise it is parsed as data.
         /// </summary>
         private IEnumerable<MappingEntry> ReadAllInternal()
@@ -160,7 +160,8 @@ namespace LocalOutlookSync
             }
             catch
             {
-                // ignorieren — gibt eine unvollständige/ leere Antwort zurück
+                // weiterreichen — eine unvollständige Liste würde von Save zurückgeschrieben
+                throw;
             }
 
             return list;
@@ -168,8 +169,8 @@ namespace LocalOutlookSync
 
         /// <summary>
         /// Writes the header and all rows to a .tmp file first, then copies it over the real file.
-        /// If writing fails, the previous file stays untouched. All failures are swallowed, so a
-        /// caller of Save gets no sign that nothing was stored.
+        /// If writing fails, the previous file stays untouched, the .tmp file is removed and the
+        /// error is thrown on to the caller of Save.
         /// </summary>
         private void WriteAllInternal(IEnumerable<MappingEntry> items)
         {
@@ -195,6 +196,7 @@ namespace LocalOutlookSync
             catch
             {
                 try { if (File.Exists(tmp)) File.Delete(tmp); } catch { }
+                throw;
             }
         }
 
@@ -343,8 +345,8 @@ namespace LocalOutlookSync
         /// <summary>
         /// Inserts or updates by MpDbId. Unlike the lookups, this match does not trim, so an id
         /// with stray spaces can add a second row that the lookups then find first. The email is
-        /// overwritten even when it is empty. Errors from reading and writing are swallowed, but
-        /// blank arguments throw.
+        /// overwritten even when it is empty. Errors from reading and writing are thrown, as are
+        /// blank arguments.
         /// </summary>
         public static void SaveEventMapping(string mpDbId, string outlookEntryId, string email = "")
         {
@@ -472,7 +474,7 @@ namespace LocalOutlookSync
                 if (!File.Exists(path))
                 {
                     // CreateNew throws if another process created the file in between. The catch
-                    // below then returns an empty list.
+                    // below throws that on.
                     using (var fs = new FileStream(path, FileMode.CreateNew, FileAccess.Write, FileShare.None))
                     using (var sw = new StreamWriter(fs, new UTF8Encoding(false)))
                     {
@@ -511,7 +513,8 @@ namespace LocalOutlookSync
             }
             catch
             {
-                // ignore — leere Liste zurückgeben
+                // weiterreichen — eine leere Liste würde von SaveEventMapping zurückgeschrieben
+                throw;
             }
 
             return list;
@@ -547,6 +550,7 @@ namespace LocalOutlookSync
             {
                 // best-effort: lösche tmp wenn möglich
                 try { if (File.Exists(tmp)) File.Delete(tmp); } catch { }
+                throw;
             }
         }
 

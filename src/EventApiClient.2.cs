@@ -124,14 +124,20 @@ namespace LocalOutlookSync
 
         async private Task<string> HoleEvents(string email, string passwordHash, string DisplayMode = "ALLE")
         {
-            HttpRequestMessage req = new HttpRequestMessage(HttpMethod.Get, this._apiUrl
-                + "?email=" + Uri.EscapeDataString(email ?? "")
-                + "&passwordhash=" + Uri.EscapeDataString(passwordHash ?? "")
-                + "&action=GetEvents&DisplayMode=" + Uri.EscapeDataString(DisplayMode ?? ""));
+            // Zugangsdaten im Body (POST), nicht in der URL
+            HttpRequestMessage req = new HttpRequestMessage(HttpMethod.Post, this._apiUrl);
+            req.Content = new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "email", email ?? "" },
+                { "passwordhash", passwordHash ?? "" },
+                { "action", "GetEvents" },
+                { "DisplayMode", DisplayMode ?? "" }
+            });
             var resp = await this._client.SendAsync(req);
             if (!resp.IsSuccessStatusCode)
             {
                 Console.WriteLine("Abruf von Termine fehlgeschlagen: HTTP " + resp.StatusCode);
+                return "{}"; // Fehlertext nicht als Events lesen: leere Antwort, success = false
             }
 
             var json = await resp.Content.ReadAsStringAsync();

@@ -556,10 +556,9 @@ public class OutlookService
         Microsoft.Office.Interop.Outlook.Items items = _calendar.Items;
         // Sortieren nach Start
         items.Sort("[Start]");
-        // IncludeRecurrences is set after Sort on purpose: recurring occurrences are only expanded
-        // when the collection is sorted by [Start] first. With expansion on, the collection has no
-        // fixed count, so it is walked with foreach and never indexed or counted.
-        items.IncludeRecurrences = true;
+        // Serien nicht in Einzeltermine aufklappen: eine Serie ohne Enddatum hätte unendlich viele,
+        // und ohne Treffer liefe die Schleife endlos. Die Serie selbst trägt denselben Betreff.
+        items.IncludeRecurrences = false;
 
         // The foreach casts every item to AppointmentItem, so a non-appointment item in the folder
         // throws an InvalidCastException to the caller. There is no try/catch here, unlike the

@@ -26,6 +26,8 @@ namespace LocalOutlookSync
                     if (!string.Equals(existing.OutlookEntryId, outlookEntryId, StringComparison.OrdinalIgnoreCase))
                     {
                         try { _byOutlookId.Remove(existing.OutlookEntryId); } catch { }
+                        // Gehört die neue OutlookEntryId einem anderen Eintrag, diesen entfernen
+                        if (_byOutlookId.TryGetValue(outlookEntryId, out var other)) _byGuid.Remove(other.Id);
                     }
 
                     existing.Email = email;

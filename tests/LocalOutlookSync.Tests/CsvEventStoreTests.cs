@@ -59,6 +59,29 @@ namespace LocalOutlookSync.Tests
             Assert.True(CsvEventStore.EventExists("E-3"));
         }
 
+        // gesperrt beim Lesen: nichts wird zurückgeschrieben; nur beim Schreiben: der Fehler kommt beim Aufrufer an
+        [Fact]
+        public void LockedFile_SaveThrows_RemoveReportsFalse()
+        {
+            CsvEventStore.SaveEventMapping("E-1", "A");
+            using (new FileStream(StaticFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                Assert.ThrowsAny<IOException>(() => CsvEventStore.SaveEventMapping("E-2", "B"));
+            Assert.Equal(new[] { "MP_DB_ID;OutlookEntryId;Email", "E-1;A;" }, File.ReadAllLines(StaticFile));
+            using (new FileStream(StaticFile, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.ThrowsAny<IOException>(() => CsvEventStore.SaveEventMapping("E-2", "B"));
+                Assert.False(CsvEventStore.RemoveItemByPMID("E-1"));
+            }
+
+            var store = new CsvEventStore();
+            store.Save("a@pm.example", "O1", Guid.NewGuid());
+            using (new FileStream(InstanceFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                Assert.ThrowsAny<IOException>(() => store.Save("b@pm.example", "O2", Guid.NewGuid()));
+            Assert.Single(store.GetAll());
+            using (new FileStream(InstanceFile, FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.ThrowsAny<IOException>(() => store.Save("b@pm.example", "O2", Guid.NewGuid()));
+        }
+
         [Fact]
         public void Fields_WithDelimiterOrQuote_AreReadBackUnchanged()
         {

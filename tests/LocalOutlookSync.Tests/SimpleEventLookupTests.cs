@@ -28,6 +28,13 @@ namespace LocalOutlookSync.Tests
             Assert.False(lookup.TryGetByGuid(id1, out _));
             Assert.True(lookup.TryGetByOutlookId("O1", out var entry));
             Assert.Equal(id2, entry.Id);
+
+            // eine vorhandene Id übernimmt die EntryID: id2 verschwindet ganz
+            lookup.AddOrUpdate("a@pm.example", "O3", id1);
+            lookup.AddOrUpdate("a@pm.example", "O1", id1);
+            Assert.False(lookup.RemoveByGuid(id2));
+            Assert.True(lookup.TryGetByOutlookId("O1", out entry));
+            Assert.Equal(id1, entry.Id);
         }
 
         [Fact]
