@@ -23,12 +23,12 @@ namespace LocalOutlookSync
         // Methoden zum Suchen/Anlegen eines Termins im Kalender
         public void SetCalendarFolder(MAPIFolder calendarFolder)
         {
-            m_selectedCalendarFolder = calendarFolder as MAPIFolder;
+            m_selectedCalendarFolder = calendarFolder;
         }
 
         public void SetCalendarToDefault()
         {
-            m_CalendarFolder = (MAPIFolder)_ns.GetDefaultFolder(OlDefaultFolders.olFolderCalendar);
+            m_CalendarFolder = _ns.GetDefaultFolder(OlDefaultFolders.olFolderCalendar);
             m_selectedCalendarFolder = m_CalendarFolder;
         }
         public AppointmentItem FindAppointment(string subject)
