@@ -28,9 +28,7 @@ namespace LocalOutlookSync
         public async Task<ApiResponse> LoginUndHoleEvents(string username, string password, string DisplayMode = "ALLE")
         {
             // liest alle Events als JSON-String
-            var email = username;
-            var passwordHash = password;
-            var responseJson = await HoleEvents(email, passwordHash, DisplayMode);
+            var responseJson = await HoleEvents(username, password, DisplayMode);
             Debug.WriteLine(responseJson);
 
             var response = JsonSerializer.Deserialize<ApiResponse>(responseJson, new JsonSerializerOptions

@@ -474,9 +474,7 @@ public class OutlookService
         appt.Save();
 
         // Nach Save ist die EntryID verfügbar (GlobalAppointmentID alternativ verfügbar bei speziellen Backends)
-        string entryId = appt.EntryID;
-
-        return entryId;
+        return appt.EntryID;
     }
 
     // Holt ein AppointmentItem anhand der EntryID (nach Save verfügbar)
