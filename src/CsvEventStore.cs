@@ -322,7 +322,7 @@ namespace LocalOutlookSync
                             }
                             if (string.IsNullOrWhiteSpace(line)) continue;
 
-                            var parts = ParseCsvLine(line, ';').ToArray();
+                            var parts = ParseCsvLine(line, Delimiter).ToArray();
                             // ParseCsvLine always yields at least one field, so this check never
                             // skips a line. Compare ReadAllStatic, which requires two fields.
                             if (parts.Length < 1) continue;
@@ -499,7 +499,7 @@ namespace LocalOutlookSync
                             }
                         }
                         if (string.IsNullOrWhiteSpace(line)) continue;
-                        var parts = ParseCsvLine(line, ';').ToArray();
+                        var parts = ParseCsvLine(line, Delimiter).ToArray();
                         if (parts.Length < 2) continue;
                         var row = new CsvRow
                         {
@@ -532,7 +532,7 @@ namespace LocalOutlookSync
                     sw.WriteLine(StaticHeader);
                     foreach (var it in items)
                     {
-                        var line = string.Join(";", new[]
+                        var line = string.Join(Delimiter.ToString(), new[]
                         {
                             CsvEscape(it.MpDbId ?? ""),
                             CsvEscape(it.OutlookEntryId ?? ""),
